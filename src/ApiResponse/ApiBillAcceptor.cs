@@ -1,0 +1,7 @@
+namespace CashCode.ApiResponse
+{
+    class ApiBillAcceptor : Response
+    {
+        public BillAcceptor data;
+    }
+}
