@@ -26,21 +26,19 @@ namespace CashCode
             DateTime dt = DateTime.Now;
 
             string year = dt.ToString("yyyy");
-            path = dirPath + "\\" + year;
+            path = Path.Combine(dirPath, year);
             if (!Directory.Exists(path)) Directory.CreateDirectory(path);
 
             string month = dt.ToString("MMMM");
-            path = path + "\\" + month;
+            path = Path.Combine(path, month);
             if (!Directory.Exists(path)) Directory.CreateDirectory(path);
 
             string date = dt.ToString("dd");
-            path = path + "\\" + date;
+            path = Path.Combine(path, date);
             if (!Directory.Exists(path)) Directory.CreateDirectory(path);
 
-            // "hh" is the 12-hour clock, so a log made at 14:05:09 and one at 02:05:09 share the
-            // name 02-05-09.txt and append to the same file.
-            string time = dt.ToString("hh-mm-ss");
-            path = path + "\\" + time + ".txt";
+            string time = dt.ToString("HH-mm-ss");
+            path = Path.Combine(path, time + ".txt");
         }
 
         public void WriteLine(string msg)
@@ -49,7 +47,7 @@ namespace CashCode
             // The file is opened and closed per line, so each message is flushed at once and the
             // file is not held open between writes.
             this.reader = new StreamWriter(path, true);
-            this.reader.WriteLine(now.ToString("hh:mm:ss") + " " + msg);
+            this.reader.WriteLine(now.ToString("HH:mm:ss") + " " + msg);
             this.reader.Close();
         }
     }

@@ -9,11 +9,11 @@ namespace CashCode.Tests
 {
     // Each test runs in a folder of its own, which holds its port file and Logs/; the tests read
     // the console, so none runs in parallel with another.
-    public class ValidatorTests
+    public class JobTests
     {
         private StringWriter console = new StringWriter();
 
-        public ValidatorTests()
+        public JobTests()
         {
             Directory.SetCurrentDirectory(Directory.CreateTempSubdirectory().FullName);
             Console.SetOut(console);
@@ -32,6 +32,17 @@ namespace CashCode.Tests
             var validator = new Validator(7);
             File.AppendAllText("COM7", "removed\n");
             waitFor(() => console.ToString().Contains("Removed"));
+        }
+
+        [Fact]
+        public void logFileIsNamedAndStampedByTheTwentyFourHourClock()
+        {
+            while (DateTime.Now.Millisecond > 500) Thread.Sleep(10);
+            DateTime made = DateTime.Now;
+            Log.install();
+            new Log().WriteLine("Включен");
+            string path = Path.Combine("Logs", made.ToString("yyyy"), made.ToString("MMMM"), made.ToString("dd"), made.ToString("HH-mm-ss") + ".txt");
+            Assert.Equal(made.ToString("HH:mm:ss") + " Включен", File.ReadAllText(path).TrimEnd());
         }
     }
 }
