@@ -3,6 +3,7 @@ using CashCode.Net;
 using Newtonsoft.Json;
 using RestSharp;
 using System;
+using System.Threading;
 
 namespace CashCode
 {
@@ -44,18 +45,23 @@ namespace CashCode
             // log is only set in enabled(), so it is null if a bill arrives before the first
             // enable.
             log.WriteLine("Получение купюры: " + e.Value.ToString());
-            // Only positive values are reported to the server.
-            if (e.Value > 0) {
+            // Only positive values are reported to the server, and each is tried again until the
+            // server takes it.
+            bool reported = e.Value <= 0;
+            while (!reported) {
 
                 // Shares the lock with getStatusServer so reporting a bill and polling the status
-                // never run together.
+                // never run together; it is let go between tries, so the poll goes on while the
+                // bill waits for the server.
                 lock (locker)
                 {
                     var client = new RestClient("http://api");
                     var request = new RestRequest("bills/insert");
                     request.AddParameter("value", e.Value);
                     IRestResponse response = client.Execute(request);
+                    reported = response.IsSuccessful;
                 }
+                if (!reported) Thread.Sleep(500);
             }
         }
 
@@ -73,9 +79,9 @@ namespace CashCode
         {
             // A new log file is started each time the acceptor is switched on.
             log = new Log();
-            enabledStatus = true;
             if (this.validator.IsConnected)
             {
+                enabledStatus = true;
                 this.validator.StartListening();
                 this.validator.EnableBillValidator();
                 log.WriteLine("Включен");

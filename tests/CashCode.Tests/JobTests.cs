@@ -121,12 +121,30 @@ namespace CashCode.Tests
         }
 
         [Fact]
+        public void acceptorNotYetConnectedIsNotShownEnabledAndIsEnabledOnceConnected()
+        {
+            var validator = new Validator(5);
+            Server.api.status = 2;
+            validator.getStatusServer(null);
+            Assert.EndsWith("disabled", console.ToString().TrimEnd());
+            File.WriteAllText("COM5", "");
+            validator.validator.ConnectBillValidator();
+            validator.getStatusServer(null);
+            Assert.EndsWith("enabled", console.ToString().TrimEnd());
+            Assert.Equal(new[] { "Включен" }, logLines());
+        }
+
+        [Fact]
         public void billIsReportedAndLoggedRefusedOneOnlyLogged()
         {
             var validator = validatorOn(9);
             Server.api.status = 2;
             validator.getStatusServer(null);
+            // The server is down when the bill comes, and takes it once it is back.
+            WebRequest.DefaultWebProxy = new WebProxy(Server.down);
             File.AppendAllText("COM9", "0\n500\n");
+            waitFor(() => logLines().Length == 3);
+            WebRequest.DefaultWebProxy = new WebProxy(Server.url);
             waitFor(() => Server.bills().Length > 0);
             Assert.Equal(new[] { 500 }, Server.bills());
             Assert.Equal(new[] { "Включен", "Получение купюры: 0", "Получение купюры: 500" }, logLines());
