@@ -9,6 +9,7 @@ namespace CashCode
     class Log
     {
         private static string dirPath = "Logs";
+        private static Object locker = new Object();
 
         public string path;
         public System.IO.StreamWriter reader;
@@ -46,9 +47,13 @@ namespace CashCode
             DateTime now = DateTime.Now;
             // The file is opened and closed per line, so each message is flushed at once and the
             // file is not held open between writes.
-            this.reader = new StreamWriter(path, true);
-            this.reader.WriteLine(now.ToString("HH:mm:ss") + " " + msg);
-            this.reader.Close();
+            // The lock keeps a bill's line and a poll's line from opening the file at once.
+            lock (locker)
+            {
+                this.reader = new StreamWriter(path, true);
+                this.reader.WriteLine(now.ToString("HH:mm:ss") + " " + msg);
+                this.reader.Close();
+            }
         }
     }
 }
