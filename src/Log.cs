@@ -12,7 +12,7 @@ namespace CashCode
         private static Object locker = new Object();
 
         public string path;
-        public System.IO.StreamWriter reader;
+        public System.IO.StreamWriter writer;
         /// <summary>
         /// Must run before a log is written; the constructor only creates subfolders beneath this
         /// one.
@@ -50,9 +50,9 @@ namespace CashCode
             // The lock keeps a bill's line and a poll's line from opening the file at once.
             lock (locker)
             {
-                this.reader = new StreamWriter(path, true);
-                this.reader.WriteLine(now.ToString("HH:mm:ss") + " " + msg);
-                this.reader.Close();
+                this.writer = new StreamWriter(path, true);
+                this.writer.WriteLine(now.ToString("HH:mm:ss") + " " + msg);
+                this.writer.Close();
             }
         }
     }
